@@ -81,7 +81,7 @@ namespace Garretor.Dispenser.Managers.ProcessDatas
         /// <param name="pageIndex"></param>
         /// <param name="pageSize"></param>
         /// <returns></returns>
-        Task<(List<ProcessDataEntity>, long)> GetListAndCountAsync(int pageIndex, int pageSize = 10);
+        Task<(List<ProcessDataEntity> list, long count)> GetListAndCountAsync(int pageIndex, int pageSize = 10);
         /// <summary>
         /// 根据条件获取工序记录和总数
         /// </summary>
@@ -90,7 +90,7 @@ namespace Garretor.Dispenser.Managers.ProcessDatas
         /// <param name="pageIndex"></param>
         /// <param name="pageSize"></param>
         /// <returns></returns>
-        Task<(List<ProcessDataEntity>, long)> GetListAndCountAsync(Expression<Func<ProcessDataEntity, bool>> predicate, Action<IOrderBy<ProcessDataEntity>> orderBy, int pageIndex = 0, int pageSize = 50);
+        Task<(List<ProcessDataEntity> list, long count)> GetListAndCountAsync(Expression<Func<ProcessDataEntity, bool>> predicate, Action<IOrderBy<ProcessDataEntity>> orderBy, int pageIndex = 0, int pageSize = 50);
         /// <summary>
         /// 删除一条记录
         /// </summary>

@@ -120,9 +120,8 @@ namespace Garretor.Dispenser.Managers.ProcessUPHs
             #region "制程UPH初始化" 
             var (frontStartTime, frontEndTime) = GetBatchTime(-1); //恒为前班次时间
             (BatchStartTime, BatchEndTime) = GetBatchTime(0);  //恒为当前班次时间
-            // Totals are summed from at most 50 hourly rows, so rows beyond the first 50 do not
-            // count toward ProcessTotal_OK/NG.
-            var (dataList, dataTotalCount) = await _repository.GetListAsync<ProcessUPHEntity>(x => true, 0, 50);
+            // Totals are summed from every hourly row.
+            var (dataList, dataTotalCount) = await _repository.GetListAsync<ProcessUPHEntity>(x => true, 0, int.MaxValue);
             ProcessTotal_OK = dataList.Sum(x => x.OKQuantity);
             ProcessTotal_NG = dataList.Sum(x => x.NGQuantity);
             OnProcessTotalRefresh?.Invoke(this, Tuple.Create(ProcessTotal_OK, ProcessTotal_NG));

@@ -392,7 +392,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                     headrow.GetCell(i).CellStyle = style;
                     //set column auto size
                     int bytecount = Encoding.Default.GetBytes(data.Columns[i].ColumnName).Length;
-                    int columnWidth = sheet.GetColumnWidth(i);
+                    double columnWidth = sheet.GetColumnWidth(i);
                     if (columnWidth < bytecount * 256)
                     {
                         sheet.SetColumnWidth(i, bytecount * 256);
@@ -453,7 +453,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                         //set column auto size
                         int bytecount = Encoding.Default.GetBytes(data.Rows[i][j].ToString()).Length;
-                        int columnWidth = sheet.GetColumnWidth(j);
+                        double columnWidth = sheet.GetColumnWidth(j);
                         if (columnWidth < bytecount * 256)
                         {
                             sheet.SetColumnWidth(j, bytecount * 256);
@@ -612,7 +612,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                         //set column auto size
                         int bytecount = Encoding.Default.GetBytes(data.Columns[i].ColumnName).Length + 1;
-                        int columnWidth = sheet.GetColumnWidth(i);
+                        double columnWidth = sheet.GetColumnWidth(i);
                         if (columnWidth < bytecount * 256)
                         {
                             sheet.SetColumnWidth(i, bytecount * 256);
@@ -680,7 +680,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                             //set column auto size
                             int bytecount = Encoding.Default.GetBytes(data.Rows[i][j].ToString()).Length + 1;
-                            int columnWidth = sheet.GetColumnWidth(j);
+                            double columnWidth = sheet.GetColumnWidth(j);
                             if (columnWidth < bytecount * 256)
                             {
                                 sheet.SetColumnWidth(j, bytecount * 256);
@@ -839,7 +839,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             headrow.GetCell(i).CellStyle = cellStyle();
                             //set column auto size
                             int bytecount = Encoding.Default.GetBytes(data.Columns[i].ColumnName).Length + 1;
-                            int columnWidth = sheet.GetColumnWidth(i);
+                            double columnWidth = sheet.GetColumnWidth(i);
                             if (columnWidth < bytecount * 256)
                             {
                                 sheet.SetColumnWidth(i, bytecount * 256);
@@ -907,7 +907,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                                 //set column auto size
                                 int bytecount = Encoding.Default.GetBytes(data.Rows[i][j].ToString()).Length + 1;
-                                int columnWidth = sheet.GetColumnWidth(j);
+                                double columnWidth = sheet.GetColumnWidth(j);
                                 if (columnWidth < bytecount * 256)
                                 {
                                     sheet.SetColumnWidth(j, bytecount * 256);
