@@ -1,6 +1,7 @@
 // Stand-in for FreeSql, which NuGet does not serve here: the members the report manager uses, on
 // SQLite through the same access layer as the repository stand-in.
 using Garretor.Repositories;
+using System;
 using System.Collections.Generic;
 
 namespace FreeSql
@@ -11,9 +12,9 @@ namespace FreeSql
     }
 
     /// <summary>
-    /// Runs SQL on one database.
+    /// Runs SQL on one database; Dispose closes its pooled connections.
     /// </summary>
-    public interface IFreeSql
+    public interface IFreeSql : IDisposable
     {
         ISelect<T> Select<T>() where T : class;
     }
@@ -65,6 +66,11 @@ namespace FreeSql
         public ISelect<T> Select<T>() where T : class
         {
             return new SqliteSelect<T>(_database);
+        }
+
+        public void Dispose()
+        {
+            _database.ClearPool();
         }
     }
 

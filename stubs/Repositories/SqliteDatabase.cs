@@ -70,6 +70,17 @@ namespace Garretor.Repositories
         }
 
         /// <summary>
+        /// Closes the connections to this database that the pool keeps open.
+        /// </summary>
+        public void ClearPool()
+        {
+            using (var connection = new SqliteConnection(_connectionString))
+            {
+                SqliteConnection.ClearPool(connection);
+            }
+        }
+
+        /// <summary>
         /// The properties of an object (an anonymous one in the report SQL) as named values.
         /// </summary>
         public static IDictionary<string, object> ParametersOf(object values)

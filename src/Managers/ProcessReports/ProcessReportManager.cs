@@ -166,8 +166,9 @@ namespace Garretor.Dispenser.Managers.ProcessReports
                     while (dsTime1 < endTime)
                     {
                         // Slices end at the next midnight, so only the first slice can start part
-                        // way through a day.
+                        // way through a day. The last one is clamped to endTime.
                         DateTime dsTime2 = new DateTime(dsTime1.Year, dsTime1.Month, dsTime1.Day, 0, 0, 0).AddDays(1);
+                        if (dsTime2 > endTime) dsTime2 = endTime;
                         segementTimeDic.Add(string.Format("{0:yyyy/M/d}", dsTime1), (dsTime1, dsTime2));
                         dsTime1 = dsTime2;
                     }
@@ -216,8 +217,10 @@ namespace Garretor.Dispenser.Managers.ProcessReports
                     while (msTime1 < endTime)
                     {
                         // Each month slice keeps the day of the start. A start on day 15 runs to
-                        // day 15 of the next month, and later slices follow the same pattern.
+                        // day 15 of the next month, and later slices follow the same pattern. The
+                        // last one is clamped to endTime.
                         DateTime msTime2 = new DateTime(msTime1.Year, msTime1.Month, msTime1.Day, 0, 0, 0).AddMonths(1);
+                        if (msTime2 > endTime) msTime2 = endTime;
                         segementTimeDic.Add(string.Format("{0:yyyy/M}", msTime1), (msTime1, msTime2));
                         msTime1 = msTime2;
                     }
@@ -437,6 +440,8 @@ namespace Garretor.Dispenser.Managers.ProcessReports
         /// </summary>
         public void SwitchDispDatas(string dbFilename = null)
         {
+            // An archive opened before is released; the program's own database stays open.
+            if (_processfreesql != _localfreesql) _processfreesql.Dispose();
             if (dbFilename == null)
             {
                 _processfreesql = _localfreesql;

@@ -93,9 +93,10 @@ namespace Garretor.Dispenser.Managers.ProcessUPHs
         public ProcessUPHManager(IRepository repository) : base(repository)
         {
             _repository = repository;
-            // GetBatchTime(0) runs inside InitAmount before its first await, so BatchStartTime and
-            // BatchEndTime are already set when the lines below copy them.
-            InitAmount();
+            // The counters are loaded before the constructor returns, so BatchStartTime, BatchEndTime
+            // and ProcessNums are set for the lines below and for every later call, and a failed
+            // load is thrown to the caller.
+            InitAmount().GetAwaiter().GetResult();
             //更新班次刷新定时时间
             BatchEndRefreshBeginTimes = Tuple.Create(
                 new DateTime(BatchStartTime.Year, BatchStartTime.Month, BatchStartTime.Day,

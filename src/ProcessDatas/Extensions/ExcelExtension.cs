@@ -94,13 +94,15 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                         {
 
                             ICell cell = headerrow.GetCell(col);
-                            // Blank or missing header cells create no column. Any later header
-                            // cell then maps to a smaller column index, which no longer matches
-                            // the index j used when filling data.
-                            if (cell == null) continue;
-                            // StringCellValue throws if the header cell is numeric. That exception
-                            // is caught by the general catch, and the whole import returns null.
-                            string cellvalue = cell.StringCellValue;
+                            // A missing header cell still takes a column, named Column1, Column2
+                            // and so on, so every sheet column keeps its place in the table.
+                            if (cell == null)
+                            {
+                                dt.Columns.Add();
+                                continue;
+                            }
+                            // A numeric header cell, such as a year, is read as its text.
+                            string cellvalue = cell.CellType == CellType.Numeric ? cell.ToString() : cell.StringCellValue;
                             if (cellvalue == null) continue;
                             DataColumn datacolumn = new DataColumn(cellvalue);
                             dt.Columns.Add(datacolumn);
@@ -121,10 +123,9 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             DataRow datarow = dt.NewRow();
 
 
-                            // Data cells are indexed by their sheet column j, not by header
-                            // position. This is only consistent when headers start at column 0
-                            // with no gaps.
-                            for (int j = row.FirstCellNum; j < cellCount; j++)
+                            // Sheet column j goes to table column j less the header's first
+                            // column; cells left of the header are not read.
+                            for (int j = Math.Max(row.FirstCellNum, headerrow.FirstCellNum); j < cellCount; j++)
                             {
                                 // Empty cells are left as DBNull in the DataRow.
                                 if (row.GetCell(j) != null && row.GetCell(j).ToString().Trim() != string.Empty)
@@ -139,16 +140,15 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                                         if (evacell.CellType == CellType.Numeric)
                                         {
-                                            datarow[j] = evacell.NumberValue;
+                                            datarow[j - headerrow.FirstCellNum] = evacell.NumberValue;
                                         }
                                         else if (evacell.CellType == CellType.String)
                                         {
-                                            // Double quotes are replaced with NUL characters, not
-                                            // removed, so the string length stays unchanged.
-                                            datarow[j] = evacell.StringValue.Replace('"', '\0');
+                                            // Double quotes are removed.
+                                            datarow[j - headerrow.FirstCellNum] = evacell.StringValue.Replace("\"", string.Empty);
                                         }
                                     }
-                                    else datarow[j] = row.GetCell(j).ToString().Replace('"', '\0'); //同理，没有数据的单元格都默认是null
+                                    else datarow[j - headerrow.FirstCellNum] = row.GetCell(j).ToString().Replace("\"", string.Empty); //同理，没有数据的单元格都默认是null
                                 }
 
                             }
@@ -238,8 +238,12 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             {
 
                                 ICell cell = headerrow.GetCell(col);
-                                if (cell == null) continue;
-                                string cellvalue = cell.StringCellValue;
+                                if (cell == null)
+                                {
+                                    dt.Columns.Add();
+                                    continue;
+                                }
+                                string cellvalue = cell.CellType == CellType.Numeric ? cell.ToString() : cell.StringCellValue;
                                 if (cellvalue == null) continue;
                                 DataColumn datacolumn = new DataColumn(cellvalue);
                                 dt.Columns.Add(datacolumn);
@@ -258,7 +262,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                 DataRow datarow = dt.NewRow();
 
 
-                                for (int j = row.FirstCellNum; j < cellCount; j++)
+                                for (int j = Math.Max(row.FirstCellNum, headerrow.FirstCellNum); j < cellCount; j++)
                                 {
                                     if (row.GetCell(j) != null && row.GetCell(j).ToString().Trim() != string.Empty)
                                     {
@@ -270,14 +274,14 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
                                             if (evacell.CellType == CellType.Numeric)
                                             {
-                                                datarow[j] = evacell.NumberValue;
+                                                datarow[j - headerrow.FirstCellNum] = evacell.NumberValue;
                                             }
                                             else if (evacell.CellType == CellType.String)
                                             {
-                                                datarow[j] = evacell.StringValue.Replace('"', '\0');
+                                                datarow[j - headerrow.FirstCellNum] = evacell.StringValue.Replace("\"", string.Empty);
                                             }
                                         }
-                                        else datarow[j] = row.GetCell(j).ToString().Replace('"', '\0'); //同理，没有数据的单元格都默认是null
+                                        else datarow[j - headerrow.FirstCellNum] = row.GetCell(j).ToString().Replace("\"", string.Empty); //同理，没有数据的单元格都默认是null
                                     }
 
                                 }
@@ -322,28 +326,11 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
             IWorkbook workbook = null;
             ISheet sheet = null;
 
-            // The file is created or truncated before the format is checked. It is closed only on
-            // the success path.
-            FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-
-
             //检查使用的Excel格式
             if (fileName.IndexOf(".xlsx") > 0) // 2007版本
                 workbook = new XSSFWorkbook();
             else if (fileName.IndexOf(".xls") > 0)
                 workbook = new HSSFWorkbook();
-
-            //创建样式----begin
-            var style = workbook.CreateCellStyle();
-
-            // This one style object is shared by every title, header and data cell. Any change to
-            // it affects them all.
-            style.Alignment = HorizontalAlignment.Center;
-            style.WrapText = true;
-            IDataFormat format = workbook.CreateDataFormat();
-
-            //创建样式----end
-
 
             try
             {
@@ -361,6 +348,19 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                 {
                     return -1;
                 }
+
+                //创建样式----begin
+                var style = workbook.CreateCellStyle();
+
+                // This one style object is shared by every title, header and data cell but the
+                // durations, which take a copy of it with the duration format.
+                style.Alignment = HorizontalAlignment.Center;
+                style.WrapText = true;
+                IDataFormat format = workbook.CreateDataFormat();
+                var timespanStyle = workbook.CreateCellStyle();
+                timespanStyle.CloneStyleFrom(style);
+
+                //创建样式----end
 
 
 
@@ -407,15 +407,17 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                     for (j = 0; j < data.Columns.Count; j++)
                     {
                         var cell = row.CreateCell(j);
+                        cell.CellStyle = style;
 
-                        // Matches unsigned integers and decimals such as "12" or "3.5". Signs and
-                        // exponents do not match and fall through to the string branch.
-                        bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), "(^[0-9]{1,}$)|(^([0-9]{1,}[.][0-9]*)$)");
+                        // Matches unsigned integers of up to 15 digits and decimals such as "12" or
+                        // "3.5", without leading zeros. Signs, exponents, codes such as "007" and
+                        // longer digit strings fall through to the string branch.
+                        bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), "(^(0|[1-9][0-9]{0,14})$)|(^((0|[1-9][0-9]*)[.][0-9]*)$)");
                         bool isformula = data.Rows[i][j].ToString().StartsWith("=");
 
-                        // Matches four colon-separated digit groups, such as "1:02:03:04".
-                        // TimeSpan.Parse reads this as days:hours:minutes:seconds.
-                        bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*)[:]([0-9]*)[:]([0-9]*)[:]([0-9]*)$");
+                        // Matches four colon-separated digit groups, such as "1:02:03:04", that
+                        // TimeSpan reads as days:hours:minutes:seconds.
+                        bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*)[:]([0-9]*)[:]([0-9]*)[:]([0-9]*)$") && TimeSpan.TryParse(data.Rows[i][j].ToString(), out _);
 
                         // The numeric test comes first, so a value like "1.5" is never treated as
                         // a formula or duration.
@@ -437,10 +439,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             // Spreadsheet durations are stored as fractions of a day. Example:
                             // 1:12:00:00 gives 129600 s / 86400 = 1.5.
                             cell.SetCellValue(ts.TotalSeconds / 24 / 60 / 60);
-                            // Because the style is shared, setting this format also changes the
-                            // format of every cell that uses the style, including headers and
-                            // titles.
-                            style.DataFormat = format.GetFormat("dd:hh:mm:ss");
+                            timespanStyle.DataFormat = format.GetFormat("dd:hh:mm:ss");
+                            cell.CellStyle = timespanStyle;
                         }
 
                         else
@@ -448,8 +448,6 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             cell.SetCellType(CellType.String);
                             cell.SetCellValue(data.Rows[i][j].ToString());
                         }
-
-                        cell.CellStyle = style;
 
                         //set column auto size
                         int bytecount = Encoding.Default.GetBytes(data.Rows[i][j].ToString()).Length;
@@ -470,6 +468,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
 
                 //轉入數據流
+                // The file is created or truncated only once the workbook is built.
+                using FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 workbook.Write(myFs, true);
                 myFs.Close();
                 return rowcount;//return rows values.
@@ -506,11 +506,6 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
             IWorkbook workbook = null;
             ISheet sheet = null;
-
-            // The file is opened before the format check, so an unrecognised extension returns -1
-            // and leaves an empty file still open.
-            FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-
 
             //检查使用的Excel格式
             if (fileName.IndexOf(".xlsx") > 0) // 2007版本
@@ -554,11 +549,15 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
 
 
-                    // style1 is shared by all percent, formula and duration cells of this table.
-                    // The last format assigned to it applies to all of them.
+                    // style1 is shared by the formula cells of this table and takes the format of
+                    // the last percent or duration value; those values keep a copy of their own.
                     var style1 = workbook.CreateCellStyle();
                     style1.BorderRight = style1.BorderLeft = NPOI.SS.UserModel.BorderStyle.None;
                     IDataFormat format = workbook.CreateDataFormat();
+                    var percentStyle = workbook.CreateCellStyle();
+                    percentStyle.CloneStyleFrom(style1);
+                    var timespanStyle = workbook.CreateCellStyle();
+                    timespanStyle.CloneStyleFrom(style1);
 
 
                     //创建样式----end
@@ -629,7 +628,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                         {
                             var cell = row.CreateCell(j);
 
-                            bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), "(^[0-9]{1,}$)|(^([0-9]{1,}[.][0-9]*)$)");
+                            bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), "(^(0|[1-9][0-9]{0,14})$)|(^((0|[1-9][0-9]*)[.][0-9]*)$)");
                             // Matches values such as "12%" or "12.5%". Example: "12.5%" is stored
                             // as 0.125 with a 0.00% format.
                             bool isPercent = Regex.IsMatch(data.Rows[i][j].ToString(), @"^([0-9]{1,}([.][0-9]+)*[%])$");
@@ -638,7 +637,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             // Checked after the percent and formula tests, so a value matching
                             // none of the earlier patterns falls through to plain string only if
                             // this also fails.
-                            bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*):([0-9]*):([0-9]*):([0-9]*)$");
+                            bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*):([0-9]*):([0-9]*):([0-9]*)$") && TimeSpan.TryParse(data.Rows[i][j].ToString(), out _);
 
                             if (isInt)
                             {
@@ -652,8 +651,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                 string percent = data.Rows[i][j].ToString().TrimEnd('%');
                                 cell.SetCellValue(Convert.ToDouble(percent) / 100);
                                 IDataFormat dataformat = workbook.CreateDataFormat();
-                                style1.DataFormat = dataformat.GetFormat("0.00%");
-                                cell.CellStyle = style1;
+                                style1.DataFormat = percentStyle.DataFormat = dataformat.GetFormat("0.00%");
+                                cell.CellStyle = percentStyle;
                             }
                             else if (isformula)
                             {
@@ -668,8 +667,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                 cell.SetCellType(CellType.Numeric);
                                 cell.SetCellValue(ts.TotalSeconds / 24 / 60 / 60);
                                 IDataFormat dataformat = workbook.CreateDataFormat();
-                                style1.DataFormat = dataformat.GetFormat("dd:hh:mm:ss");
-                                cell.CellStyle = style1;
+                                style1.DataFormat = timespanStyle.DataFormat = dataformat.GetFormat("dd:hh:mm:ss");
+                                cell.CellStyle = timespanStyle;
                             }
                             else
                             {
@@ -707,6 +706,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
 
                 //轉入數據流
+                // The file is created or truncated only once the workbook is built.
+                using FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 workbook.Write(myFs, true);
                 myFs.Close();
                 // The total includes title, header, data and blank separator rows for all tables.
@@ -742,11 +743,6 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
             IWorkbook workbook = null;
 
 
-
-
-            FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-
-
             //检查使用的Excel格式
             if (fileName.IndexOf(".xlsx") > 0) // 2007版本
                 workbook = new XSSFWorkbook();
@@ -780,9 +776,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                     }
 
 
-                    // Every call creates a new style. It is called once per header cell and per
-                    // integer or string data cell, so large tables add many styles to the
-                    // workbook.
+                    // Every call creates a new style: one for the title, header, number and text
+                    // cells of the sheet, and those of each table below.
                     Func<ICellStyle> cellStyle = new Func<ICellStyle>(() =>
                     {
                         var style = workbook.CreateCellStyle();
@@ -791,6 +786,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                         style.WrapText = true;
                         return style;
                     });
+                    var sheetStyle = cellStyle();
 
 
                     //處理sheet 中的每個 table
@@ -808,7 +804,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                             sheet.AddMergedRegion(region);
 
                             title_.CreateCell(0).SetCellValue(data.TableName);
-                            title_.GetCell(0).CellStyle = cellStyle();
+                            title_.GetCell(0).CellStyle = sheetStyle;
 
                             if (sheet as HSSFSheet != null)
                             {
@@ -836,7 +832,7 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                         {
 
                             headrow.CreateCell(i).SetCellValue(data.Columns[i].ColumnName);
-                            headrow.GetCell(i).CellStyle = cellStyle();
+                            headrow.GetCell(i).CellStyle = sheetStyle;
                             //set column auto size
                             int bytecount = Encoding.Default.GetBytes(data.Columns[i].ColumnName).Length + 1;
                             double columnWidth = sheet.GetColumnWidth(i);
@@ -848,9 +844,12 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
 
 
-                        // One style is shared by the percent, formula and duration cells of this
-                        // table. The last format set on it wins for all of them.
+                        // style1 is shared by the formula cells of this table and takes the format
+                        // of the last percent or duration value; those values keep a style of their
+                        // own.
                         var style1 = cellStyle();
+                        var percentStyle = cellStyle();
+                        var timespanStyle = cellStyle();
                         //載入數據
                         for (i = 0; i < data.Rows.Count; i++)
                         {
@@ -860,17 +859,17 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                 var cell = row.CreateCell(j);
 
 
-                                bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]+$)|(^([0-9]+[.][0-9]*)$)");
+                                bool isInt = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^(0|[1-9][0-9]{0,14})$)|(^((0|[1-9][0-9]*)[.][0-9]*)$)");
                                 bool isPercent = Regex.IsMatch(data.Rows[i][j].ToString(), @"^([0-9]+([.][0-9]+)*[%])$");
                                 bool isformula = data.Rows[i][j].ToString().StartsWith("=");
-                                bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*):([0-9]*):([0-9]*):([0-9]*)$");
+                                bool isTimesapn = Regex.IsMatch(data.Rows[i][j].ToString(), @"(^[0-9]*):([0-9]*):([0-9]*):([0-9]*)$") && TimeSpan.TryParse(data.Rows[i][j].ToString(), out _);
 
                                 if (isInt)
                                 {
 
                                     cell.SetCellType(CellType.Numeric);
                                     cell.SetCellValue(Convert.ToDouble(data.Rows[i][j]));
-                                    cell.CellStyle = cellStyle();
+                                    cell.CellStyle = sheetStyle;
                                 }
                                 else if (isPercent)
                                 {
@@ -878,8 +877,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                     string percent = data.Rows[i][j].ToString().TrimEnd('%');
                                     cell.SetCellValue(Convert.ToDouble(percent) / 100);
                                     IDataFormat dataformat = workbook.CreateDataFormat();
-                                    style1.DataFormat = dataformat.GetFormat("0.00%");
-                                    cell.CellStyle = style1;
+                                    style1.DataFormat = percentStyle.DataFormat = dataformat.GetFormat("0.00%");
+                                    cell.CellStyle = percentStyle;
                                 }
                                 else if (isformula)
                                 {
@@ -894,15 +893,15 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
                                     cell.SetCellType(CellType.Numeric);
                                     cell.SetCellValue(ts.TotalSeconds / 24 / 60 / 60);
                                     IDataFormat dataformat = workbook.CreateDataFormat();
-                                    style1.DataFormat = dataformat.GetFormat("dd:hh:mm:ss");
-                                    cell.CellStyle = style1;
+                                    style1.DataFormat = timespanStyle.DataFormat = dataformat.GetFormat("dd:hh:mm:ss");
+                                    cell.CellStyle = timespanStyle;
                                 }
 
                                 else
                                 {
                                     cell.SetCellType(CellType.String);
                                     cell.SetCellValue(data.Rows[i][j].ToString());
-                                    cell.CellStyle = cellStyle();
+                                    cell.CellStyle = sheetStyle;
                                 }
 
                                 //set column auto size
@@ -938,6 +937,8 @@ namespace Garretor.Dispenser.ProcessDatas.Extensions
 
 
                 //轉入數據流
+                // The file is created or truncated only once the workbook is built.
+                using FileStream myFs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 workbook.Write(myFs, true);
                 myFs.Close();
                 return totalrows;//return rows values.
